@@ -36,8 +36,7 @@ namespace VelmeNix.Tests
 		private static void SprawdzNazwe(string nazwa, string koncowka, DateTime przed, DateTime po)
 		{
 			string stempel = "yyyyMMddHHmmssffff";
-			Assert.Equal(stempel.Length + Environment.MachineName.Length + koncowka.Length, nazwa.Length);
-			Assert.EndsWith(Environment.MachineName + koncowka, nazwa);
+			Assert.Equal(Environment.MachineName + koncowka, nazwa.Substring(stempel.Length));
 			DateTime kiedy = DateTime.ParseExact(nazwa.Substring(0, stempel.Length), stempel, CultureInfo.InvariantCulture);
 			Assert.InRange(kiedy, przed.AddMilliseconds(-1), po);
 		}
