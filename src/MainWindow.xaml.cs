@@ -81,7 +81,15 @@ namespace VelmeNix
 				string[] plikiSciezki = (string[])e.Data.GetData("FileDrop"); // IDataObject.GetData(DataFormat)
 				foreach (string plikSciezka in plikiSciezki)
 				{
-					silnik.WyslijObrazek(plikSciezka);
+					try
+					{
+						silnik.WyslijObrazek(plikSciezka);
+					}
+					catch (Exception blad)
+					{
+						// folder albo plik, którego nie da się przeczytać - nie wysłano, pokaż dlaczego
+						MessageBox.Show(blad.Message);
+					}
 				}
 			}
 		}

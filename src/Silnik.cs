@@ -58,7 +58,7 @@ namespace VelmeNix
 						if (!cos.Contains(plik))
 						{
 							// otwarcie do odczytu (zamykany przez using - czyli automatycznie) - odczytujemy bajty pliku:
-							using (FileStream fs = File.Open(plik, FileMode.Open))
+							using (FileStream fs = File.OpenRead(plik))
 							{
 								// The whole file is read at once; a file still being written by
 								// the sender may be read short and, once recorded as known, is
@@ -156,9 +156,9 @@ namespace VelmeNix
 			// The ".bmp" ending marks the file as a picture for the reader, whatever format the
 			// dropped file has.
 			string plik = nazwaKatalogu + "\\" + DateTime.UtcNow.ToString("yyyyMMddHHmmssffff") + Environment.MachineName + ".bmp";
-			using (FileStream fs = File.OpenWrite(plik))
+			using (FileStream pic = File.OpenRead(obrazekSciezka))
 			{
-				using (FileStream pic = File.Open(obrazekSciezka, FileMode.Open))
+				using (FileStream fs = File.OpenWrite(plik))
 				{
 					pic.CopyTo(fs);
 				}

@@ -68,9 +68,13 @@ namespace VelmeNix.Tests
 			string obrazek = Path.GetFullPath(Path.Combine("komunikacja", "201501021530450124PC3.bmp"));
 			File.WriteAllBytes(obrazek, new byte[] { 66, 77 });
 
-			CzekajNa(() => silnik.OknoCzatu.Count >= 2);
-			// jeszcze dwa przebiegi - żaden plik nie może się pojawić drugi raz
-			Thread.Sleep(2500);
+			// obrazek otwarty tylko do odczytu przez inny program (np. przeglądarkę zdjęć)
+			using (new FileStream(obrazek, FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				CzekajNa(() => silnik.OknoCzatu.Count >= 2);
+				// jeszcze dwa przebiegi - żaden plik nie może się pojawić drugi raz
+				Thread.Sleep(2500);
+			}
 
 			Assert.Equal(2, silnik.OknoCzatu.Count);
 			Wiadomosc tekst = silnik.OknoCzatu.Single(w => w.ObrazekSciezka == null);
@@ -107,7 +111,11 @@ namespace VelmeNix.Tests
 			File.WriteAllBytes("upuszczony.png", bajty);
 
 			DateTime przed = DateTime.UtcNow;
-			silnik.WyslijObrazek("upuszczony.png");
+			// upuszczony plik jest otwarty tylko do odczytu przez inny program
+			using (new FileStream("upuszczony.png", FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				silnik.WyslijObrazek("upuszczony.png");
+			}
 			DateTime po = DateTime.UtcNow;
 
 			string plik = Assert.Single(Directory.GetFiles("komunikacja"));
