@@ -43,7 +43,7 @@ namespace VelmeNix
 		{
 			// Paths already shown; a file is listed only once per run, even if its contents change
 			// later.
-			List<string> cos = new List<string>();
+			List<string> znanePliki = new List<string>();
 			// sprawdzanie w nieskończoność
 			while (true)
 			{
@@ -55,7 +55,7 @@ namespace VelmeNix
 					foreach (string plik in Directory.EnumerateFiles(nazwaKatalogu))
 					{
 						// jeżeli jeszcze nie wiem o pliku - dodajemy:
-						if (!cos.Contains(plik))
+						if (!znanePliki.Contains(plik))
 						{
 							// otwarcie do odczytu (zamykany przez using - czyli automatycznie) - odczytujemy bajty pliku:
 							using (FileStream fs = File.OpenRead(plik))
@@ -66,7 +66,7 @@ namespace VelmeNix
 								byte[] fb = new byte[fs.Length];
 								fs.Read(fb, 0, (int)fs.Length);
 								// plik odczytany - zapamiętujemy, że już go znamy
-								cos.Add(plik);
+								znanePliki.Add(plik);
 
 								// Only the last four characters decide the type, so a name shorter
 								// than four characters throws here and the catch below skips it on
@@ -77,7 +77,7 @@ namespace VelmeNix
 
 									FileInfo fileInfo = new FileInfo(plik);
 									// budowa Uri z pełnej ścieżki obrazka
-									UriBuilder B = new UriBuilder(fileInfo.FullName);
+									UriBuilder uriBuilder = new UriBuilder(fileInfo.FullName);
 
 									// wyciąg nazwy użytkownika
 									string user = plik.Substring((nazwaKatalogu + "\\yyyyMMddHHmmssffff").Length);
@@ -86,7 +86,7 @@ namespace VelmeNix
 
 									// The date shown is the local file creation time, not the UTC
 									// stamp in the name.
-									Wiadomosc ta = new Wiadomosc(new FileInfo(plik).CreationTime, user, B.Uri);
+									Wiadomosc ta = new Wiadomosc(fileInfo.CreationTime, user, uriBuilder.Uri);
 
 									// wysłanie z wątka obsługi na wątek wizualny tego co właśnie powstało 
 									sprawdzacz.ReportProgress(0, ta);
@@ -138,8 +138,8 @@ namespace VelmeNix
 				string plik = nazwaKatalogu + "\\" + DateTime.UtcNow.ToString("yyyyMMddHHmmssffff") + Environment.MachineName;
 				using (FileStream fs = File.OpenWrite(plik))
 				{
-					byte[] bylaty = Encoding.UTF8.GetBytes(OknoTekstu);
-					fs.Write(bylaty, 0, bylaty.Count());
+					byte[] bajty = Encoding.UTF8.GetBytes(OknoTekstu);
+					fs.Write(bajty, 0, bajty.Count());
 				}
 			}
 			// wyczyszczenie okna
