@@ -68,9 +68,9 @@ namespace VelmeNix
 								// plik odczytany - zapamiętujemy, że już go znamy
 								znanePliki.Add(plik);
 
-								// Only the last four characters decide the type, so a name shorter
-								// than four characters throws here and the catch below skips it on
-								// this pass without adding it to the known list.
+								// Only the last four characters decide the type. A name too short for
+								// the time stamp (and, for a picture, its ending) throws below, after
+								// it is recorded as known, so the catch skips it for good.
 								if (plik.Substring(plik.Length - 4) == ".bmp" || plik.Substring(plik.Length - 4) == ".bki")
 								{
 									// JESLI ZDJECIE
