@@ -46,12 +46,8 @@ namespace VelmeNix
 			}
 		}
 
-		public string[] str;
-
-
 		private void TextBox_DragEnter(object sender, DragEventArgs e)
 		{
-			DragEventArgs f = e;
 		}
 
 		private void OknoCzatuListBox_DragEnter(object sender, System.Windows.DragEventArgs e)
@@ -71,8 +67,6 @@ namespace VelmeNix
 
 		private void OknoCzatuListBox_Drop(object sender, System.Windows.DragEventArgs e)
 		{
-
-			str = e.Data.GetFormats(true);
 
 			// przerzucanie lista plików:
 			if (e.Data.GetFormats().Contains("FileDrop"))
