@@ -69,10 +69,10 @@ namespace VelmeNix
 		{
 
 			// przerzucanie lista plików:
-			if (e.Data.GetFormats().Contains("FileDrop"))
+			if (e.Data.GetFormats().Contains(DataFormats.FileDrop))
 			{
 				// Every dropped file is sent as a picture, without checking its type.
-				string[] plikiSciezki = (string[])e.Data.GetData("FileDrop"); // IDataObject.GetData(DataFormat)
+				string[] plikiSciezki = (string[])e.Data.GetData(DataFormats.FileDrop); // IDataObject.GetData(DataFormat)
 				foreach (string plikSciezka in plikiSciezki)
 				{
 					try
