@@ -40,9 +40,7 @@ namespace VelmeNix
 				if (ObrazekSciezka != null)
 				{
 					// A new image is loaded from the path each time the property is read.
-					BitmapImage image = new BitmapImage(ObrazekSciezka);
-
-					return image;
+					return new BitmapImage(ObrazekSciezka);
 				}
 				else
 				{
